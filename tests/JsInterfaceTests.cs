@@ -8,7 +8,7 @@ using Xunit;
 
 namespace CyleNo.Tests
 {
-    public class JsInterfaceTests
+    public class JsInterfaceTests : IDisposable
     {
         private const string Cb = "tWgm.tGameWindows.callBacks[\"cb\"]";
 
@@ -20,6 +20,11 @@ namespace CyleNo.Tests
         {
             this.main = Helpers.StartGame(out this.output);
             this.a = this.main.common.jsInterface;
+        }
+
+        public void Dispose()
+        {
+            this.main.Dispose();
         }
 
         // stand-in が最後に出したコールバック

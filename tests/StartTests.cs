@@ -16,9 +16,10 @@ namespace CyleNo.Tests
         [Fact]
         public void Start_MakesFoldersAndDefaultSettings_SecondStartReadsChangedFile()
         {
-            var main = Helpers.NewMain(out _);
-
-            Assert.True(main.common.initSuccess);
+            using (var main = Helpers.NewMain(out _))
+            {
+                Assert.True(main.common.initSuccess);
+            }
             foreach (var dir in new[] { "config", "log", "tmp", "save", "save_backup" })
             {
                 Assert.True(Directory.Exists(dir), dir);
@@ -28,10 +29,11 @@ namespace CyleNo.Tests
             Assert.Equal(new object[] { 3, 0, 0, 1m, 3 }, new object[] { settings.DeleteLogDay, settings.WebView2X, settings.WebView2Y, settings.WebView2Scale, settings.SaveBackupNum });
 
             File.WriteAllText("config/sysSettings.config", xml.Replace("<WebView2X>0<", "<WebView2X>-5<").Replace("<WebView2Scale>1<", "<WebView2Scale>1.5<"));
-            var second = new Main();
-
-            Assert.Equal(-5m, second.fixWebView2NumX.Value);
-            Assert.Equal(1.5m, second.fixWebView2NumScale.Value);
+            using (var second = new Main())
+            {
+                Assert.Equal(-5m, second.fixWebView2NumX.Value);
+                Assert.Equal(1.5m, second.fixWebView2NumScale.Value);
+            }
         }
 
         [Fact]
@@ -43,6 +45,7 @@ namespace CyleNo.Tests
 
             var main = new Main();
             main.ShowDialog();
+            main.Dispose();
 
             Assert.False(main.common.initSuccess);
             Assert.Null(main.common.jsInterface);
@@ -111,11 +114,13 @@ namespace CyleNo.Tests
                     main.Shown += (s, e) => main.Close();
                     Helpers.Answer(f => f is WebView2Install, f => Helpers.AllControls(f).OfType<Button>().First(b => b.Text == "インストール").PerformClick());
                     main.ShowDialog();
+                    main.Dispose();
                     installed = main.common.IsInstallWebView2();
                     return main;
                 }
                 finally
                 {
+                    Registry.LocalMachine.DeleteSubKeyTree(key, false);
                     if (before != null)
                     {
                         Registry.SetValue(Registry.LocalMachine.Name + "\\" + key, "pv", before);
