@@ -1,7 +1,7 @@
 // WebView2 の代替品（stand-in）。本物の WebView2 は Windows 専用でここでは動かないため、
 // プログラムが呼ぶメンバーだけを持つ。スクリプトエンジンは無い。
 // - ExecuteScriptAsync で実行するスクリプトと、Source で開くページを標準出力に出す。
-// - 標準入力の各行をページからのホストオブジェクト呼び出しとして UI スレッドで実行する。
+// - ページを開いた後、標準入力の各行をページからのホストオブジェクト呼び出しとして UI スレッドで実行する。
 //   書式はページ側と同じ: a.GetSaveData("cb1", "tbrg_1") （引数は JSON の値）
 // - CapturePreviewAsync はコントロールを画像に描画して書き出す。
 using System;
@@ -36,13 +36,21 @@ namespace Microsoft.Web.WebView2.Core
     {
         private readonly Control control;
         private readonly Dictionary<string, object> hostObjects = new Dictionary<string, object>();
+        private Thread reader;
 
         public CoreWebView2Settings Settings { get; } = new CoreWebView2Settings();
 
         internal CoreWebView2(Control control)
         {
             this.control = control;
-            new Thread(this.ReadCalls) { IsBackground = true }.Start();
+        }
+
+        // ページを開いたら標準入力からの呼び出しを受け付け始める
+        internal void Open()
+        {
+            if (this.reader != null) return;
+            this.reader = new Thread(this.ReadCalls) { IsBackground = true };
+            this.reader.Start();
         }
 
         public void AddHostObjectToScript(string name, object rawObject)
@@ -126,6 +134,7 @@ namespace Microsoft.Web.WebView2.WinForms
             {
                 this.source = value;
                 Console.WriteLine("Source: " + value);
+                this.CoreWebView2?.Open();
             }
         }
 
