@@ -60,6 +60,10 @@ namespace CyleNo.Tests
             Assert.True(installed);
             Assert.NotNull(main.common.jsInterface);
             Assert.Contains("Source: file://", output.ToString());
+            //起動時に DeleteLogDay(3) 日より古いログと tmp のファイルが消える
+            Assert.False(File.Exists("log/log-old.txt"));
+            Assert.True(File.Exists("log/log-recent.txt"));
+            Assert.Equal(new[] { "MicrosoftEdgeWebview2Setup.exe" }, Directory.GetFiles("tmp").Select(Path.GetFileName));
         }
 
         [Fact]
@@ -111,6 +115,12 @@ namespace CyleNo.Tests
                     Registry.LocalMachine.DeleteSubKeyTree(key, false);
                     var main = Helpers.NewMain(out output);
                     main.common.webView2DownloadUrl = url + file;
+                    File.WriteAllText("tmp/old.tmp", "");
+                    foreach (var log in new[] { "old", "recent" })
+                    {
+                        File.WriteAllText("log/log-" + log + ".txt", "");
+                        File.SetLastWriteTime("log/log-" + log + ".txt", DateTime.Now.AddDays(log == "old" ? -4 : -2));
+                    }
                     main.Shown += (s, e) => main.Close();
                     Helpers.Answer(f => f is WebView2Install, f => Helpers.AllControls(f).OfType<Button>().First(b => b.Text == "インストール").PerformClick());
                     main.ShowDialog();
