@@ -256,7 +256,7 @@ namespace CyleNo
                 }
                 // ファイルパスチェック
                 faceFile = this.common.baseDir + this.common.gameBaseDirPath + "mydata\\face\\" + face + ".png";
-                if (!File.Exists(faceFile))
+                if (!File.Exists(faceFile) || !IsInMyDataDir("face", face + ".png"))
                 {
                     actJavaScriptEvent(jsCallBaseName + "[\"" + callBackName + "\"](false);");
                     return;
@@ -278,7 +278,7 @@ namespace CyleNo
                 }
                 // ファイルパスチェック
                 chipsetFile = this.common.baseDir + this.common.gameBaseDirPath + "mydata\\chipset\\" + chipArray[1] + "\\" + chipArray[2] + ".png";
-                if (!File.Exists(chipsetFile))
+                if (!File.Exists(chipsetFile) || !IsInMyDataDir("chipset", chipArray[1] + "\\" + chipArray[2] + ".png"))
                 {
                     actJavaScriptEvent(jsCallBaseName + "[\"" + callBackName + "\"](false);");
                     return;
@@ -555,7 +555,7 @@ namespace CyleNo
             if (face != null)
             {
                 inputFace = Path.Combine(tempDir, "face.png");
-                if (!File.Exists(inputFace))
+                if (!File.Exists(inputFace) || !IsInMyDataDir("face", face + ".png"))
                 {
                     actJavaScriptEvent(jsCallBaseName + "[\"" + callBackName + "\"](false);");
                     return;
@@ -573,7 +573,7 @@ namespace CyleNo
                     return;
                 }
                 string[] chipArray = chipset.Split('_');
-                if (chipArray.Length != 3)
+                if (chipArray.Length != 3 || !IsInMyDataDir("chipset", chipArray[1] + "\\" + chipArray[2] + ".png"))
                 {
                     actJavaScriptEvent(jsCallBaseName + "[\"" + callBackName + "\"](false);");
                     return;
@@ -587,7 +587,7 @@ namespace CyleNo
             if (talk != null)
             {
                 inputTalk = Path.Combine(tempDir, "talk.txt");
-                if (!File.Exists(inputTalk))
+                if (!File.Exists(inputTalk) || !IsInMyDataDir("talk", talk + ".js"))
                 {
                     actJavaScriptEvent(jsCallBaseName + "[\"" + callBackName + "\"](false);");
                     return;
@@ -596,7 +596,8 @@ namespace CyleNo
                 using (StreamReader sr = new StreamReader(fs))
                 {
                     string talkContent = sr.ReadToEnd();
-                    fileContent = "var LOADDATA = `\n" + talkContent.Replace("\\n", "\\\\n") + "\n`;";
+                    // テンプレート文字列の中なので \ ` ${ をエスケープして本文をそのまま残す
+                    fileContent = "var LOADDATA = `\n" + talkContent.Replace("\\", "\\\\").Replace("`", "\\`").Replace("${", "\\${") + "\n`;";
                 }
             }
 
@@ -673,6 +674,20 @@ namespace CyleNo
                 }
             }
             actJavaScriptEvent(jsCallBaseName + "[\"" + callBackName + "\"](true);");
+        }
+
+        // game\mydata\dir に name を付けたパスが dir の外に出ないか
+        private bool IsInMyDataDir(string dir, string name)
+        {
+            string dirPath = this.common.baseDir + this.common.gameBaseDirPath + "mydata\\" + dir + "\\";
+            try
+            {
+                return Path.GetFullPath(dirPath + name).StartsWith(Path.GetFullPath(dirPath), StringComparison.OrdinalIgnoreCase);
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
 
         // アプリ側で行う暗号化と復号

@@ -164,7 +164,7 @@ namespace CyleNo.Tests
             {
                 var png = new MemoryStream();
                 bmp.Save(png, System.Drawing.Imaging.ImageFormat.Png);
-                foreach (var entry in new[] { Tuple.Create("data.json", Encoding.UTF8.GetBytes("{}")), Tuple.Create("face.png", png.ToArray()), Tuple.Create("talk.txt", Encoding.UTF8.GetBytes("やあ")) })
+                foreach (var entry in new[] { Tuple.Create("data.json", Encoding.UTF8.GetBytes("{}")), Tuple.Create("face.png", png.ToArray()), Tuple.Create("chipset.png", png.ToArray()), Tuple.Create("talk.txt", Encoding.UTF8.GetBytes("やあ`${名前}`\\n")) })
                 {
                     zip.PutNextEntry(new ZipEntry(entry.Item1));
                     zip.Write(entry.Item2, 0, entry.Item2.Length);
@@ -176,16 +176,27 @@ namespace CyleNo.Tests
             string[] answer = this.Answer.Split('"');
             Assert.Equal(Cb + "(true, ", answer[0] + "\"" + answer[1] + "\"" + answer[2]);
             Assert.Equal("e30=", answer[5]);
-            Assert.Equal("", answer[9]);
-            Assert.Equal(Convert.ToBase64String(Encoding.UTF8.GetBytes("やあ")), answer[11]);
+            Assert.Equal(answer[7], answer[9]);
+            Assert.Equal(Convert.ToBase64String(Encoding.UTF8.GetBytes("やあ`${名前}`\\n")), answer[11]);
 
             this.a.OverwriteMyAdventurerCharactorData("cb", "other", "f1", null, "t1", 3);
             Assert.Equal(Cb + "(false);", this.Answer);
 
+            // 名前に含まれるフォルダで mydata の各フォルダの外には書かない
+            foreach (Action call in new Action[] {
+                () => this.a.OverwriteMyAdventurerCharactorData("cb", answer[3], "../f1", null, null, -1),
+                () => this.a.OverwriteMyAdventurerCharactorData("cb", answer[3], null, "c_.._2", null, -1),
+                () => this.a.OverwriteMyAdventurerCharactorData("cb", answer[3], null, null, "../t1", -1) })
+            {
+                call();
+                Assert.Equal(Cb + "(false);", this.Answer);
+            }
+            Assert.Empty(Directory.GetFiles("game", "*", SearchOption.AllDirectories));
+
             this.a.OverwriteMyAdventurerCharactorData("cb", answer[3], "f1", null, "t1", 3);
             Assert.Equal(Cb + "(true);", this.Answer);
             Assert.True(File.Exists("game/mydata/face/f1.png"));
-            Assert.Equal("var LOADDATA = `\nやあ\n`;", File.ReadAllText("game/mydata/talk/t1.js"));
+            Assert.Equal("var LOADDATA = `\nやあ\\`\\${名前}\\`\\\\n\n`;", File.ReadAllText("game/mydata/talk/t1.js"));
             Assert.StartsWith("var LOADDATA = [3];", File.ReadAllText("game/mydata/talk/_LINK.js"));
         }
     }
