@@ -227,6 +227,7 @@ namespace CyleNo
                 }
                 catch (Exception e)
                 {
+                    sr.Close();
                     WriteError("sysSettings.config " + e.Message);
                     MessageBox.Show("設定ファイルの読み込みに失敗しました。\r\n--\r\n" + e.Message, "エラー", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return false;

@@ -344,6 +344,7 @@ namespace CyleNo
                 }
                 else
                 {
+                    File.Delete(tmpFilePath);
                     actJavaScriptEvent(jsCallBaseName + "[\"" + callBackName + "\"](false);");
                     return;
                 }
