@@ -590,7 +590,7 @@ namespace CyleNo
         /// <param name="w"></param>
         /// <param name="h"></param>
         /// <param name="scale"></param>
-        public bool ChangeCntentSize(int w, int h, double scale)
+        public bool ChangeContentSize(int w, int h, double scale)
         {
             this.UpdateWebView2Position(w, h, scale);
             // The custom menu is allowed only after a content size has been applied.
@@ -679,7 +679,7 @@ namespace CyleNo
 
 
             //表示サイズを計算する
-            int newWith = (int)(w * scale);
+            int newWidth = (int)(w * scale);
             int newHeight = (int)(h * scale);
 
 
@@ -699,18 +699,18 @@ namespace CyleNo
             // recomputed from the unscaled size so the whole page fits. Example: 1280x720 at scale
             // 2 on a 1920x1080 screen with a 16x39 frame gives room 1904x1041. scaleX is 1.4875
             // and scaleY is about 1.446, so the smaller, height-bound value is used.
-            if (roomX <= newWith || roomY <= newHeight)
+            if (roomX <= newWidth || roomY <= newHeight)
             {
                 //画面サイズより大きい場合は縮小する
                 double scaleX = (double)roomX / (double)w;
                 double scaleY = (double)roomY / (double)h;
                 scale = Math.Min(scaleX, scaleY);
-                newWith = (int)(w * scale);
+                newWidth = (int)(w * scale);
                 newHeight = (int)(h * scale);
             }
 
             //スケールを記憶しておく
-            this.webView2SizeWidth = newWith;
+            this.webView2SizeWidth = newWidth;
             this.webView2SizeHeight = newHeight;
             this.webView2SizeScale = scale;
 
@@ -718,7 +718,7 @@ namespace CyleNo
             //ユーザーが位置を変更している場合は適用する
             int newLeft = 0;
             int newTop = 0;
-            decimal newSClae = 1;
+            decimal newScale = 1;
             // A stored offset of 0 is treated as unset and leaves the view at the origin.
             if (this.sysSettings.WebView2X != 0)
             {
@@ -732,18 +732,18 @@ namespace CyleNo
             // scale in ZoomFactor instead of replacing it.
             if (this.sysSettings.WebView2Scale > 0)
             {
-                newSClae = this.sysSettings.WebView2Scale;
+                newScale = this.sysSettings.WebView2Scale;
             }
 
             //WebView2の表示サイズを変更する
             this.mainForm.webView2.Left = newLeft;
             this.mainForm.webView2.Top = newTop;
-            this.mainForm.webView2.Width = newWith;
+            this.mainForm.webView2.Width = newWidth;
             this.mainForm.webView2.Height = newHeight;
-            this.mainForm.webView2.ZoomFactor = (scale) * (double)newSClae;
+            this.mainForm.webView2.ZoomFactor = (scale) * (double)newScale;
 
             // Setting ClientSize grows the outer window by the frame measured above.
-            this.mainForm.ClientSize = new Size(newWith, newHeight);
+            this.mainForm.ClientSize = new Size(newWidth, newHeight);
 
             //フォームの座標を中央にする
             if (isSetCenter)
@@ -796,7 +796,7 @@ namespace CyleNo
 
             int newLeft = 0;
             int newTop = 0;
-            decimal newSClae = 1;
+            decimal newScale = 1;
             if (this.sysSettings.WebView2X != 0)
             {
                 newLeft = this.sysSettings.WebView2X;
@@ -807,13 +807,13 @@ namespace CyleNo
             }
             if (this.sysSettings.WebView2Scale > 0)
             {
-                newSClae = this.sysSettings.WebView2Scale;
+                newScale = this.sysSettings.WebView2Scale;
             }
 
             //WebView2の表示サイズを変更する
             this.mainForm.webView2.Left = newLeft;
             this.mainForm.webView2.Top = newTop;
-            this.mainForm.webView2.ZoomFactor = (scale) * (double)newSClae;
+            this.mainForm.webView2.ZoomFactor = (scale) * (double)newScale;
 
         }
 

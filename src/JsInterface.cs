@@ -214,7 +214,7 @@ namespace CyleNo
         /// </summary>
         public void ChangeContentSize(string callBackName, int w, int h, double scale)
         {
-            if (!this.common.ChangeCntentSize(w, h, scale))
+            if (!this.common.ChangeContentSize(w, h, scale))
             {
                 actJavaScriptEvent(jsCallBaseName + "[\"" + callBackName + "\"](false);");
                 return;
