@@ -267,7 +267,7 @@ namespace CyleNo
         public string GetPwd(int cnt)
         {
             string lowerCaseAll = "abcdefghijklmnopqrstuvwxyz";
-            string lowerCase32 = "abcdefghijklmnopqrstuvwxyz0123456789";
+            string lowerCaseAndDigits = "abcdefghijklmnopqrstuvwxyz0123456789";
 
             StringBuilder result = new StringBuilder();
 
@@ -278,12 +278,12 @@ namespace CyleNo
                 {
                     // The first character is always a letter. The rest are drawn from letters and
                     // digits. A cnt of 0 or less returns an empty string.
-                    int len = i == 0 ? lowerCaseAll.Length : lowerCase32.Length;
+                    int len = i == 0 ? lowerCaseAll.Length : lowerCaseAndDigits.Length;
                     rng.GetBytes(buf);
                     // A 32-bit random value reduced modulo the alphabet length gives an index in
                     // range, e.g. a length of 36 gives 0..35.
-                    int pcnt = (int)(BitConverter.ToUInt32(buf, 0) % (uint)len);
-                    result.Append(i == 0 ? lowerCaseAll[pcnt] : lowerCase32[pcnt]);
+                    int index = (int)(BitConverter.ToUInt32(buf, 0) % (uint)len);
+                    result.Append(i == 0 ? lowerCaseAll[index] : lowerCaseAndDigits[index]);
                 }
             }
 
@@ -393,20 +393,20 @@ namespace CyleNo
         {
             WriteLog("ログファイル削除開始");
 
-            var today = DateTime.Now;
+            var limitDate = DateTime.Now;
             // Files last written more than DeleteLogDay days before now are removed. With the
             // default of 3, a file written four days ago goes.
             var span = new TimeSpan(this.sysSettings.DeleteLogDay, 0, 0, 0);
-            today = today - span;
+            limitDate = limitDate - span;
             try
             {
-                var buser = Directory.GetFiles(System.IO.Directory.GetCurrentDirectory() + "\\log");
-                for (int i = 0; i < buser.Length; i++)
+                var logFiles = Directory.GetFiles(System.IO.Directory.GetCurrentDirectory() + "\\log");
+                for (int i = 0; i < logFiles.Length; i++)
                 {
-                    if (File.GetLastWriteTime(buser[i]).CompareTo(today) == -1)
+                    if (File.GetLastWriteTime(logFiles[i]).CompareTo(limitDate) == -1)
                     {
-                        WriteLog("ログファイル削除 >>> " + buser[i]);
-                        File.Delete(buser[i]);
+                        WriteLog("ログファイル削除 >>> " + logFiles[i]);
+                        File.Delete(logFiles[i]);
                     }
                 }
             }
@@ -493,10 +493,10 @@ namespace CyleNo
             string fileNameInvalidChars = new string(Path.GetInvalidFileNameChars());
 
             //正規表現に入れる文字列をエスケープする
-            string charsp = string.Format("[{0}]", Regex.Escape(fileNameInvalidChars));
+            string invalidCharsPattern = string.Format("[{0}]", Regex.Escape(fileNameInvalidChars));
 
             //ファイル名に使用できない文字を_に変換する
-            return Regex.Replace(fileName, charsp, "_");
+            return Regex.Replace(fileName, invalidCharsPattern, "_");
         }
 
         /// <summary>

@@ -18,7 +18,7 @@ namespace CyleNo
     {
         public CommonClass common;
         private WebView2 webView2;
-        private string bkTmpDirName;
+        private string importTmpDirName;
         public bool isSuccess = true;
 
         // webView2のコールバックメソッドのベース名
@@ -77,14 +77,14 @@ namespace CyleNo
         /// <param name="callBackName">JavaScript側CallBack名</param>
         public void GetSaveList(string callBackName)
         {
-            var dirs = Directory.EnumerateFiles(common.baseDir + "\\save", "tbrg_*", SearchOption.TopDirectoryOnly);
-            List<string> rt = new List<string>();
-            foreach (string path in dirs)
+            var files = Directory.EnumerateFiles(common.baseDir + "\\save", "tbrg_*", SearchOption.TopDirectoryOnly);
+            List<string> saveNames = new List<string>();
+            foreach (string path in files)
             {
                 if (Path.GetExtension(path) != this.saveext) continue;
-                rt.Add(Path.GetFileNameWithoutExtension(path));
+                saveNames.Add(Path.GetFileNameWithoutExtension(path));
             }
-            string jsonData = this.common.JsonEncode(rt);
+            string jsonData = this.common.JsonEncode(saveNames);
             if (jsonData == null) { actJavaScriptEvent(jsCallBaseName + "[\"" + callBackName + "\"](false);"); return; }
             actJavaScriptEvent(jsCallBaseName + "[\"" + callBackName + "\"](true, " + jsonData + ");");
         }
@@ -433,8 +433,8 @@ namespace CyleNo
             string filePath = openFileDialog.FileName;
 
             // 一時フォルダを作成する
-            string now = "tbrgch-" + Guid.NewGuid().ToString("N");
-            string tempDir = Path.Combine(Path.GetTempPath(), now);
+            string tmpDirName = "tbrgch-" + Guid.NewGuid().ToString("N");
+            string tempDir = Path.Combine(Path.GetTempPath(), tmpDirName);
             Directory.CreateDirectory(tempDir);
 
             try
@@ -531,8 +531,8 @@ namespace CyleNo
                 return;
             }
 
-            bkTmpDirName = now;
-            actJavaScriptEvent(jsCallBaseName + "[\"" + callBackName + "\"](true, \"" + bkTmpDirName + "\", \"" + data + "\", \"" + face + "\", \"" + chipset + "\", \"" + talk + "\");");
+            importTmpDirName = tmpDirName;
+            actJavaScriptEvent(jsCallBaseName + "[\"" + callBackName + "\"](true, \"" + importTmpDirName + "\", \"" + data + "\", \"" + face + "\", \"" + chipset + "\", \"" + talk + "\");");
         }
 
         /// <summary>
@@ -540,7 +540,7 @@ namespace CyleNo
         /// </summary>
         public void OverwriteMyAdventurerCharactorData(string callBackName, string tmpDirName, string face, string chipset, string talk, int talkNewMax)
         {
-            if (this.bkTmpDirName != tmpDirName)
+            if (this.importTmpDirName != tmpDirName)
             {
                 actJavaScriptEvent(jsCallBaseName + "[\"" + callBackName + "\"](false);");
                 return;
