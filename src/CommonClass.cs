@@ -137,7 +137,7 @@ namespace CyleNo
             }
 
 
-            path = baseDir + "\\log"; ;
+            path = baseDir + "\\log";
             if (!Directory.Exists(path))
             {
                 try
@@ -151,7 +151,7 @@ namespace CyleNo
                 }
             }
 
-            path = baseDir + "\\tmp"; ;
+            path = baseDir + "\\tmp";
             if (!Directory.Exists(path))
             {
                 try
@@ -165,7 +165,7 @@ namespace CyleNo
                 }
             }
 
-            path = baseDir + "\\save"; ;
+            path = baseDir + "\\save";
             if (!Directory.Exists(path))
             {
                 try
@@ -702,8 +702,8 @@ namespace CyleNo
             if (roomX <= newWidth || roomY <= newHeight)
             {
                 //画面サイズより大きい場合は縮小する
-                double scaleX = (double)roomX / (double)w;
-                double scaleY = (double)roomY / (double)h;
+                double scaleX = (double)roomX / w;
+                double scaleY = (double)roomY / h;
                 scale = Math.Min(scaleX, scaleY);
                 newWidth = (int)(w * scale);
                 newHeight = (int)(h * scale);
@@ -740,7 +740,7 @@ namespace CyleNo
             this.mainForm.webView2.Top = newTop;
             this.mainForm.webView2.Width = newWidth;
             this.mainForm.webView2.Height = newHeight;
-            this.mainForm.webView2.ZoomFactor = (scale) * (double)newScale;
+            this.mainForm.webView2.ZoomFactor = scale * (double)newScale;
 
             // Setting ClientSize grows the outer window by the frame measured above.
             this.mainForm.ClientSize = new Size(newWidth, newHeight);
@@ -783,8 +783,8 @@ namespace CyleNo
             // fitted by the smaller axis ratio.
             var roomX = screenInfoWidth - frameSizeWidth;
             var roomY = screenInfoHeight - frameSizeHeight;
-            var scaleX = (double)roomX / (double)w;
-            var scaleY = (double)roomY / (double)h;
+            var scaleX = (double)roomX / w;
+            var scaleY = (double)roomY / h;
             var scale = Math.Min(scaleX, scaleY);
 
             // In fullscreen the unscaled size is stored and the scale is recorded as 0, matching
@@ -813,7 +813,7 @@ namespace CyleNo
             //WebView2の表示サイズを変更する
             this.mainForm.webView2.Left = newLeft;
             this.mainForm.webView2.Top = newTop;
-            this.mainForm.webView2.ZoomFactor = (scale) * (double)newScale;
+            this.mainForm.webView2.ZoomFactor = scale * (double)newScale;
 
         }
 

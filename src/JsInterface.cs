@@ -137,7 +137,7 @@ namespace CyleNo
                 return;
             }
 
-            string data = null; ;
+            string data = null;
             using (var fs = new FileStream(path, FileMode.Open))
             using (var sr = new StreamReader(fs))
             {
@@ -711,7 +711,7 @@ namespace CyleNo
         }
 
         // 画像ファイルを読込んでBase64してJavaScriptとやり取りする
-        private static string ConvertImageToBase64(String imagePath)
+        private static string ConvertImageToBase64(string imagePath)
         {
             try
             {
